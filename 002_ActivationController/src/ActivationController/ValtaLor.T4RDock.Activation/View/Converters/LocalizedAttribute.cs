@@ -1,0 +1,8 @@
+namespace ValtaLor.T4RDock.Activation.View.Converters
+{
+    public enum LocalizedAttributeType
+    {
+        Current,
+        AcMsiAppInstaller
+    }
+}

@@ -1,0 +1,13 @@
+namespace ValtaLor.T4RDock.Models
+{
+    public enum AppActivationStatus
+    {
+        NonActivated,
+        Trial,
+        Free,
+        PerpetualLicense,
+        Subscription,
+        Expired,
+        ThirdPartyActivation
+    }
+}

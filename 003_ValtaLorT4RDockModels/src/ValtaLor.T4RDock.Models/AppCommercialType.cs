@@ -1,0 +1,10 @@
+namespace ValtaLor.T4RDock.Models
+{
+    public enum AppCommercialType
+    {
+        Commercial,
+        Free,
+        CommercialWithActivation,
+        ThirdPartyActivation
+    }
+}

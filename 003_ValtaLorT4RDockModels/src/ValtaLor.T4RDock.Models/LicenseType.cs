@@ -1,0 +1,10 @@
+namespace ValtaLor.T4RDock.Models
+{
+    public enum LicenseType
+    {
+        NoLicense,
+        NetworkLicense, 
+        StandaloneLicense, 
+        MultipleLicenses
+    }
+}

@@ -1,0 +1,8 @@
+namespace ValtaLor.T4RDock.Models
+{
+    public enum TrialType
+    {
+        Free,
+        Commercial
+    }
+}

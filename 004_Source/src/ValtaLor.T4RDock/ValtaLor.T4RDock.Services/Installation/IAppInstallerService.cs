@@ -1,0 +1,10 @@
+namespace ValtaLor.T4RDock.Services.Installation
+{
+    public enum InstallResult
+    {
+        Undefined,
+        Completed,
+        Failed,
+        Canceled
+    }
+}

@@ -1,0 +1,10 @@
+namespace ValtaLor.T4RDock.Services.Utils
+{
+    public enum FileExistsAction
+    {
+        None,
+        Delete,
+        DeleteOrAddIndex,
+        AddIndex
+    }
+}

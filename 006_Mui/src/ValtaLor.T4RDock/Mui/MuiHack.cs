@@ -1,0 +1,9 @@
+namespace ValtaLor.T4RDock.Mui
+{
+    public class MuiHack
+    {
+        public MuiHack()
+        {
+        }
+    }
+}
