@@ -8,6 +8,10 @@ namespace ValtaLor.T4RDock.Models
         PerpetualLicense,
         Subscription,
         Expired,
-        ThirdPartyActivation
+        ThirdPartyActivation,
+        Valid,
+        AdminMessage,
+        Blocked,
+        Maintanance
     }
 }

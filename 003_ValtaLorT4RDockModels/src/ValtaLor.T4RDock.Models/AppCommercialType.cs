@@ -5,6 +5,7 @@ namespace ValtaLor.T4RDock.Models
         Commercial,
         Free,
         CommercialWithActivation,
-        ThirdPartyActivation
+        ThirdPartyActivation,
+        Trial
     }
 }

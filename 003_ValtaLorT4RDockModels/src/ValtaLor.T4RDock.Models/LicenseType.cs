@@ -5,6 +5,7 @@ namespace ValtaLor.T4RDock.Models
         NoLicense,
         NetworkLicense, 
         StandaloneLicense, 
-        MultipleLicenses
+        MultipleLicenses,
+        Test
     }
 }

@@ -36,7 +36,7 @@ namespace ValtaLor.T4RDock.Services.Installation
             try
             {
                 // first take all apps that need to be freshly installed
-                extractedApps = product.Features.Where(p => p.AppInstallStatus != AppStoreStatus.IsInstalled).ToList();
+                extractedApps = product.Features.Where(p => p.AppInstallStatus != AppStoreStatus.InstalledOnPcLatest).ToList();
                 if (extractedApps.Count != 0)
                 {
                     ExtractApps(extractedApps);
@@ -54,7 +54,7 @@ namespace ValtaLor.T4RDock.Services.Installation
             {
                 var installedApps = new List<AppModel>();
                 // register all apps with status IsInstalled
-                foreach (AppModel extApp in product.Features.Where(f => f.AppInstallStatus == AppStoreStatus.IsInstalled).ToList())
+                foreach (AppModel extApp in product.Features.Where(f => f.AppInstallStatus == AppStoreStatus.InstalledOnPcLatest).ToList())
                 {
                     extApp.CreateRevitToolbar = true;
                     RegisterInstalledApp(extApp, product);
@@ -96,7 +96,7 @@ namespace ValtaLor.T4RDock.Services.Installation
             try
             {
                 // first take all apps that need to be freshly installed
-                extractedApps = products.SelectMany(a => a.GetSingleApps().Where(p => p.AppInstallStatus != AppStoreStatus.IsInstalled)).ToList();
+                extractedApps = products.SelectMany(a => a.GetSingleApps().Where(p => p.AppInstallStatus != AppStoreStatus.InstalledOnPcLatest)).ToList();
                 if (extractedApps.Count != 0)
                 {
                     ExtractApps(extractedApps);
@@ -117,7 +117,7 @@ namespace ValtaLor.T4RDock.Services.Installation
                 foreach (ProductModel product in products)
                 {
                     // register all apps with status IsInstalled
-                    foreach (AppModel extApp in product.GetSingleApps().Where(f => f.AppInstallStatus == AppStoreStatus.IsInstalled).ToList())
+                    foreach (AppModel extApp in product.GetSingleApps().Where(f => f.AppInstallStatus == AppStoreStatus.InstalledOnPcLatest).ToList())
                     {
                         extApp.CreateRevitToolbar = true;
                         RegisterInstalledApp(extApp, product);
@@ -155,7 +155,7 @@ namespace ValtaLor.T4RDock.Services.Installation
             try
             {
                 // first take all apps that need to be freshly installed
-                extractedApps = product.GetSingleApps().Where(f => f.AppInstallStatus != AppStoreStatus.IsInstalled).ToList();
+                extractedApps = product.GetSingleApps().Where(f => f.AppInstallStatus != AppStoreStatus.InstalledOnPcLatest).ToList();
                 ExtractApps(extractedApps);
             }
             catch (Exception e)
@@ -239,7 +239,7 @@ namespace ValtaLor.T4RDock.Services.Installation
             try
             {
                 // first take all apps that need to be freshly installed
-                extractedApps = products.SelectMany(a => a.GetSingleApps().Where(p => p.AppInstallStatus != AppStoreStatus.IsInstalled)).GroupBy(x => x.Guid).Select(f => f.First()).ToList();
+                extractedApps = products.SelectMany(a => a.GetSingleApps().Where(p => p.AppInstallStatus != AppStoreStatus.InstalledOnPcLatest)).GroupBy(x => x.Guid).Select(f => f.First()).ToList();
                 if (extractedApps.Count != 0)
                 {
                     ExtractApps(extractedApps);
@@ -338,7 +338,7 @@ namespace ValtaLor.T4RDock.Services.Installation
 
         private void RegisterInstalledApp(AppModel app, ProductModel product)
         {
-            if (product.Type == ProductType.Group)
+            if (product.Type == ProductType.ProductGroup)
             {
                 var groupProducts = new List<string>();
                 string activeProductName = app.Name;

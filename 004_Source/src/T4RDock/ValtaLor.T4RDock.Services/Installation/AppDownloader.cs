@@ -82,14 +82,14 @@ namespace ValtaLor.T4RDock.Services.Installation
                     }
                     //Apps that are not activated should not be downloaded
                     //free and trial apps can be downloaded
-                    bool appCannotBeDownloaded = !a.IsAppActivated && a.AppCommerceType != AppCommercialType.FREE && a.AppCommerceType != AppCommercialType.TRIAL;
+                    bool appCannotBeDownloaded = !a.IsAppActivated && a.AppCommerceType != AppCommercialType.Free && a.AppCommerceType != AppCommercialType.Trial;
                     if (appCannotBeDownloaded)
                     {
                         continue;
                     }
                     //apps that are already up to date should not be downloaded
-                    //apps that can be remotely updated via 'InstallPermission' have 'AppInstallStatus' property set as 'AppStoreStatus.OutOfDate' while others installed on the system don't
-                    if (a.AppInstallStatus != AppStoreStatus.UpToDate || a.AppInstallStatus == AppStoreStatus.OutOfDate)
+                    //apps that can be remotely updated via 'InstallPermission' have 'AppInstallStatus' property set as 'AppStoreStatus.InstalledOnPcNeedsUpdate' while others installed on the system don't
+                    if (a.AppInstallStatus != AppStoreStatus.InstalledOnPcLatest || a.AppInstallStatus == AppStoreStatus.InstalledOnPcNeedsUpdate)
                     {
                         _appsForDownload.Add(a);
                     }

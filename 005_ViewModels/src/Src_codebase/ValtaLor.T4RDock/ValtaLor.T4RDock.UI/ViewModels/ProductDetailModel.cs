@@ -230,7 +230,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
 
             _activationViewModel.SetAppActivationStatus(CurrentProduct);
 
-            if (CurrentProduct.Type == ProductType.Pack)
+            if (CurrentProduct.Type == ProductType.ProductGroup)
             {
                 var validProducts = CurrentProduct.Products.Where(p =>
                 {
@@ -352,7 +352,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
                     }
                 }
             }
-            else if (CurrentProduct.Type == ProductType.Pack)
+            else if (CurrentProduct.Type == ProductType.ProductGroup)
             {
                 foreach (var product in CurrentProduct.Products)
                 {
@@ -493,7 +493,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
 
         private bool CanInstall(object obj)
         {
-            if (CurrentProduct.Type == ProductType.Pack)
+            if (CurrentProduct.Type == ProductType.ProductGroup)
             {
                 return CurrentProduct.Products.Any(a => !a.IsInstalled());
             }
@@ -546,7 +546,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
                 {
                     _eventAggregator.GetEvent<UninstallProductEvent>().Publish(new UninstallProductEventArgs { Product = this.CurrentProduct });
                 }
-                else if (CurrentProduct.Type == ProductType.Pack)
+                else if (CurrentProduct.Type == ProductType.ProductGroup)
                 {
                     _eventAggregator.GetEvent<UninstallMultipleProductsEvent>().Publish(new UninstallMultipleProductsEventArgs { ProductsToUninstall = CurrentProduct.Products.Where(p => p.IsInstalled()).ToList() });
                 }
@@ -561,7 +561,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
         {
             if (!CurrentProduct.IsInstalled() && CurrentProduct.IsActivated() || CurrentProduct.IsNetworkLicense())
             {
-                if (CurrentProduct.Type == ProductType.Pack)
+                if (CurrentProduct.Type == ProductType.ProductGroup)
                 {
                     var productsToBeInstalled = CurrentProduct.Products.Where(p => p.IsActivated()).ToList();
                     if (productsToBeInstalled.Count == 1)
@@ -609,7 +609,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
                 // Refresh which product detail view model is used
                 if (!CurrentProduct.IsInstalled())
                 {
-                    if (CurrentProduct.Type == ProductType.Pack)
+                    if (CurrentProduct.Type == ProductType.ProductGroup)
                     {
                         CurrentProduct.Features.Clear();
                     }
@@ -645,7 +645,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
         /// </summary>
         private void GoBackToAllApps(object obj)
         {
-            if (CurrentProduct != null && CurrentProduct.Type == ProductType.Pack)
+            if (CurrentProduct != null && CurrentProduct.Type == ProductType.ProductGroup)
             {
                 CurrentProduct.Features.Clear();
             }
@@ -682,7 +682,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
                     NotificationWindow = new TrialNotificationViewModel(_eventAggregator, CurrentProduct.ValidUntil, CurrentProduct.Name);
                 }
             }
-            else if (CurrentProduct.Type == ProductType.Pack)
+            else if (CurrentProduct.Type == ProductType.ProductGroup)
             {
                 NotificationWindow = new ProductGroupExpirationNotificationViewModel(_eventAggregator, CurrentProduct.Name, CurrentProduct.Products);
             }

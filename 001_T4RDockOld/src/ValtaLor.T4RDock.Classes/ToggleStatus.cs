@@ -1,0 +1,8 @@
+namespace ValtaLor.T4RDock.Classes
+{
+    public enum ToggleStatus
+    {
+        Open,
+        Collapsed
+    }
+}

@@ -1,0 +1,9 @@
+namespace ValtaLor.T4RDock.Style
+{
+    public class StylesHack
+    {
+        public StylesHack()
+        {
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.UI;
+using Microsoft.Win32;
+using Prism.Events;
+using ValtaLor.T4RDock.Data.Repositories;
+using ValtaLor.T4RDock.Events;
+using ValtaLor.T4RDock.Models;
+using ValtaLor.T4RDock.Services.Installation;
+using ValtaLor.T4RDock.UI.ViewModels;
+using Xunit;
+
+namespace ValtaLor.T4RDock.Tests
+{
+    [Collection("Dock")]
+    public class InstallTests
+    {
+        private readonly DockFixture _fixture;
+        private readonly EventAggregator _events = new EventAggregator();
+        private readonly List<string> _errors = new List<string>();
+        private readonly MainViewModel _main;
+
+        public InstallTests(DockFixture fixture)
+        {
+            _fixture = fixture;
+            _fixture.Reset();
+            _main = DockFixture.CreateDock(_events, new UIControlledApplication(new UIApplication()), _errors);
+        }
+
+        private static string AppFolder => Path.Combine(DockFixture.AppsFolder, "2020", "Smart Browser");
+
+        [Fact]
+        public void InstallingTheFreeProductExtractsReadsAndRegistersItsApp()
+        {
+            var detail = DockFixture.Install(_events, _main, "Smart Browser Freelance");
+
+            Assert.Empty(_errors);
+            Assert.True(File.Exists(Path.Combine(AppFolder, "1.0.0", "Program Files", "SampleApp", "SampleApp.dll")));
+            Assert.NotNull(Registry.CurrentUser.OpenSubKey(RegistryController.GetAppKeyPath(DockFixture.SampleGuid)));
+            var installed = new InstalledAppRepository(_events).GetInstalledApps().Single();
+            Assert.Equal("20.1.0.0", installed.Version);
+            Assert.Equal("SampleApp.dll", installed.AssemblyName);
+            Assert.Equal("SampleApp.SampleMenu", installed.ClassName);
+            Assert.True(detail.IsProductInstalled);
+        }
+
+        [Fact]
+        public void TheCommercialAppThatIsNotActivatedIsNotDownloaded()
+        {
+            var detail = DockFixture.Install(_events, _main, "Sample Pro");
+
+            Assert.Empty(_errors);
+            Assert.Equal(AppActivationStatus.NonActivated, detail.CurrentProduct.ActivationStatus);
+            Assert.Null(_main.Products.GetSingleAppsNamed("Sample Pro App").AppInstallerLocation);
+            Assert.Empty(new InstalledAppRepository(_events).GetInstalledApps());
+        }
+
+        [Fact]
+        public void ANewerVersionInTheStoreShowsAsUpdateAndUpdatingInstallsIt()
+        {
+            DockFixture.Install(_events, _main, "Smart Browser Freelance");
+            _fixture.SetCatalogue(s => s.Replace("20.1.0.0", "20.2.0.0").Replace("SampleApp-1.0.0.msi", "SampleApp-2.0.0.msi"));
+            var events = new EventAggregator();
+            var main = DockFixture.CreateDock(events, new UIControlledApplication(new UIApplication()), _errors);
+            events.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs { ViewModelType = typeof(UpdatesViewModel) });
+            var updates = (UpdatesViewModel)main.CurrentViewModel;
+
+            Assert.Equal("Smart Browser Freelance", updates.ProductsToUpdate.Single().Name);
+            updates.UpdateCommand.Execute(null);
+            DockFixture.WaitWhileDownloading(main);
+
+            Assert.Empty(_errors);
+            Assert.Equal("20.2.0.0", new InstalledAppRepository(events).GetInstalledApps().Single().Version);
+            Assert.Equal(new[] { "2.0.0" }, Directory.GetDirectories(AppFolder).Select(Path.GetFileName));
+            Assert.Empty(((UpdatesViewModel)main.CurrentViewModel).ProductsToUpdate);
+        }
+
+        [Fact]
+        public void UninstallingRemovesTheFilesFoldersAndRegistryKey()
+        {
+            DockFixture.Install(_events, _main, "Smart Browser Freelance").UninstallProductCommand.Execute(null);
+
+            Assert.Empty(_errors);
+            Assert.False(Directory.Exists(AppFolder));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(RegistryController.GetAppKeyPath(DockFixture.SampleGuid)));
+            Assert.Empty(new InstalledAppRepository(_events).GetInstalledApps());
+            Assert.False(((ProductDetailViewModel)_main.CurrentViewModel).IsProductInstalled);
+        }
+
+        [Theory]
+        [InlineData("Missing Installer", "Could not complete download.")]
+        [InlineData("No Addin", "addin file was not found")]
+        [InlineData("No Dtx", "Data file")]
+        public void AFailedInstallSaysWhy(string product, string error)
+        {
+            DockFixture.Install(_events, _main, product);
+
+            Assert.Contains(_errors, e => e.Contains(error));
+        }
+    }
+
+    internal static class ProductListExtensions
+    {
+        public static AppModel GetSingleAppsNamed(this IEnumerable<ProductModel> products, string name)
+        {
+            return products.SelectMany(p => p.Features).First(a => a.Name == name);
+        }
+    }
+}
