@@ -10,7 +10,11 @@ namespace ValtaLor.T4RDock.Models.BaseClasses
     {
         private readonly Action<T> _execute;
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
 
         public RelayCommand(Action<T> execute)
         {
