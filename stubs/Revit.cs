@@ -135,7 +135,7 @@ namespace Autodesk.Revit.UI
     {
         protected RibbonItemData(string name, string text) { Name = name; Text = text; }
         public string Name { get; }
-        public string Text { get; set; }
+        public string Text { get; }
     }
 
     public abstract class ButtonData : RibbonItemData

@@ -43,6 +43,7 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Equal("SampleApp.dll", installed.AssemblyName);
             Assert.Equal("SampleApp.SampleMenu", installed.ClassName);
             Assert.True(detail.IsProductInstalled);
+            Assert.Equal("Smart Browser Freelance", _main.DownloadingProductName);
         }
 
         [Fact]

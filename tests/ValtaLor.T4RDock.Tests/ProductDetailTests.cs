@@ -39,6 +39,24 @@ namespace ValtaLor.T4RDock.Tests
             assembly.GetType("SampleApp." + type).GetField(field).GetValue(null);
 
         [Fact]
+        public void TheDockNavigatesBetweenItsViews()
+        {
+            var apps = (AppsViewModel)_main.CurrentViewModel;
+            Assert.Equal(new[] { "Smart Browser Freelance", "Sample Pro", "No Addin", "No Dtx", "Missing Installer", "Sample Suite" }, apps.Products.Select(p => p.Name));
+
+            apps.OpenProductCommand.Execute(apps.Products[1]);
+            var detail = (ProductDetailViewModel)_main.CurrentViewModel;
+            Assert.Equal("Sample Pro", detail.CurrentProduct.Name);
+            detail.ManageAllLicensesCommand.Execute(null);
+            Assert.Same(_main.ActivationViewModel, _main.CurrentViewModel);
+
+            detail.BackToAllAppsCommand.Execute(null);
+            Assert.IsType<AppsViewModel>(_main.CurrentViewModel);
+            detail.OpenSmartBrowserFreeCommand.Execute(null);
+            Assert.Equal("Smart Browser Freelance", ((ProductDetailViewModel)_main.CurrentViewModel).CurrentProduct.Name);
+        }
+
+        [Fact]
         public void OpeningARecentlyUsedPackRecordsItFirst()
         {
             var detail = InstallSmartBrowser();

@@ -54,7 +54,7 @@ namespace ValtaLor.T4RDock.UI.Controllers
             {
                 return uiApp.GetRibbonPanels(app.RevitToolbarTabName).FirstOrDefault(p => p.Name == app.RevitToolbarPanelName);
             }
-            catch (ArgumentException)
+            catch (Exception)
             {
                 // the tab does not exist yet
                 return null;
@@ -67,7 +67,7 @@ namespace ValtaLor.T4RDock.UI.Controllers
             {
                 uiApp.CreateRibbonTab(app.RevitToolbarTabName);
             }
-            catch (ArgumentException)
+            catch (Exception)
             {
                 // the tab exists already
             }
