@@ -85,8 +85,6 @@ namespace Ac.Logging
     {
         private static readonly List<string> Lines = new List<string>();
 
-        public static IReadOnlyList<string> Log { get { lock (Lines) return Lines.ToList(); } }
-
         public static void WriteLine(string message)
         {
             lock (Lines) Lines.Add(DateTime.Now.ToString("s") + " " + message);
