@@ -43,7 +43,7 @@ namespace ValtaLor.T4RDock.Tests
             BuildMsi("SampleApp-2.0.0.msi", "2.0.0", 2, addin: true, dtx: true);
             BuildMsi("NoAddin.msi", "1.0.0", 1, addin: false, dtx: true);
             BuildMsi("NoDtx.msi", "1.0.0", 1, addin: true, dtx: false);
-            Store = new WebStore.WebStore(ThemeManager.GetValue("AppStoreBaseUrl"), StoreFolder);
+            StartStore();
         }
 
         public string StoreFolder { get; }

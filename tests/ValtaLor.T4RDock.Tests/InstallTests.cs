@@ -53,7 +53,7 @@ namespace ValtaLor.T4RDock.Tests
 
             Assert.Empty(_errors);
             Assert.Equal(AppActivationStatus.NonActivated, detail.CurrentProduct.ActivationStatus);
-            Assert.Null(_main.Products.GetSingleAppsNamed("Sample Pro App").AppInstallerLocation);
+            Assert.Null(_main.Products.SelectMany(p => p.Features).First(a => a.Name == "Sample Pro App").AppInstallerLocation);
             Assert.Empty(new InstalledAppRepository(_events).GetInstalledApps());
         }
 
@@ -98,14 +98,6 @@ namespace ValtaLor.T4RDock.Tests
             DockFixture.Install(_events, _main, product);
 
             Assert.Contains(_errors, e => e.Contains(error));
-        }
-    }
-
-    internal static class ProductListExtensions
-    {
-        public static AppModel GetSingleAppsNamed(this IEnumerable<ProductModel> products, string name)
-        {
-            return products.SelectMany(p => p.Features).First(a => a.Name == name);
         }
     }
 }

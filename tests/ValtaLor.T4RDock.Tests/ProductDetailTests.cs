@@ -106,7 +106,7 @@ namespace ValtaLor.T4RDock.Tests
             var started = (int)SampleStatic(assembly, "SampleApplication", "Started");
             var stopped = (int)SampleStatic(assembly, "SampleApplication", "Stopped");
 
-            new AppStartupShutdownBehaviour(installedApps.GetAllProducts().Single().Features.Single().Assembly).TryCallOnShutdown(_revitStartup);
+            new AppStartupShutdownBehaviour(assembly).TryCallOnShutdown(_revitStartup);
 
             Assert.True(started > stopped);
             Assert.Equal(stopped + 1, (int)SampleStatic(assembly, "SampleApplication", "Stopped"));

@@ -268,7 +268,6 @@ namespace ValtaLor.T4RDock.UI.ViewModels
                 app.ClassName = installed.ClassName;
                 app.IconLocation = installed.IconLocation;
                 app.InstallPathFinal = installed.InstallPathFinal;
-                app.CreateRevitToolbar = installed.CreateRevitToolbar;
                 app.BelongsToProductGroups = installed.BelongsToProductGroups;
             }
             return app;
