@@ -32,6 +32,8 @@ namespace Prism.Events
     {
         public void Subscribe(Action<TPayload> action) => Add(action);
 
+        public void Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive) => Add(action);
+
         public void Publish(TPayload payload) => Snapshot<Action<TPayload>>().ForEach(a => a(payload));
     }
 

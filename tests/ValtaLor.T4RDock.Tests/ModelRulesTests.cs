@@ -51,8 +51,11 @@ namespace ValtaLor.T4RDock.Tests
         {
             var products = Catalogue;
             ProductCombinationUtils.RemoveDuplicateProducts(products);
+            var sameApps = new List<ProductModel> { _other, Product("Copy", App("a4")) };
+            ProductCombinationUtils.RemoveDuplicateProducts(sameApps);
 
             Assert.Equal(new[] { "Suite", "Other" }, products.Select(p => p.Name));
+            Assert.Equal(new[] { "Copy" }, sameApps.Select(p => p.Name));
         }
     }
 }

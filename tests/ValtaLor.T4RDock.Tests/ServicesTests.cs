@@ -43,7 +43,7 @@ namespace ValtaLor.T4RDock.Tests
         [Fact]
         public void UnixTimeStampsAreParsedAndAnythingElseIsToday()
         {
-            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime(), DateTimeParser.ConvertUnixTimeStampToDate("86401000"));
+            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime(), DateTimeParser.ConvertUnixTimeStampToDate("86400"));
             Assert.Equal(DateTime.Today, DateTimeParser.ConvertUnixTimeStampToDate("yesterday"));
         }
 

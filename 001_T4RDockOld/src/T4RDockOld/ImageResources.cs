@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 
 namespace ValtaLor.T4RDock
@@ -20,7 +21,9 @@ namespace ValtaLor.T4RDock
         {
             using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ValtaLor.T4RDock.Resources." + fileName))
             {
-                return new Bitmap(stream);
+                var memory = new MemoryStream();
+                stream.CopyTo(memory);
+                return new Bitmap(memory);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace ValtaLor.T4RDock.UI.Views
             InitializeComponent();
             DataContext = viewModel;
             var messageService = new MessageService();
-            eventAggregator.GetEvent<ErrorOccuredEvent>().Subscribe(e => Dispatcher.Invoke(() => messageService.ShowError(e.Message, "TOOLS 4 BIM Dock")));
+            eventAggregator.GetEvent<ErrorOccuredEvent>().Subscribe(e => Dispatcher.Invoke(() => messageService.ShowError(e.Message, "TOOLS 4 BIM Dock")), true);
         }
 
         public void SetupDockablePane(DockablePaneProviderData data)

@@ -10,7 +10,7 @@ namespace ValtaLor.T4RDock.Models.ExtensionMethods
             var duplicateProducts = new List<ProductModel>();
             foreach (var product in products)
             {
-                if (products.FindAll(p => p.Guid != product.Guid)
+                if (products.FindAll(p => p.Guid != product.Guid && !duplicateProducts.Contains(p))
                     .Any(p => product.GetSingleApps().All(a => p.GetSingleApps().Any(app => app.Guid == a.Guid))))
                 {
                     duplicateProducts.Add(product);

@@ -10,7 +10,7 @@ namespace ValtaLor.T4RDock.Services.Utils
             if (double.TryParse(timeStampString, out timeStamp))
             {
                 DateTime dt = new DateTime(1970, 1, 1);
-                dt = dt.AddMilliseconds(timeStamp - 1000).ToLocalTime();
+                dt = dt.AddMilliseconds(timeStamp * 1000).ToLocalTime();
                 return dt;
             }
             return DateTime.Today;
