@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace ValtaLor.T4RDock.Services.Logger
 {
     /// <summary>
-    /// The dock's log, written through <see cref="LoggerTmp1"/>
+    /// The dock's log, written through <see cref="FileLogger"/>
     /// </summary>
     public static class LoggerInternal
     {
@@ -25,7 +25,7 @@ namespace ValtaLor.T4RDock.Services.Logger
 
         public static void WriteLine(string message, Exception ex, SourceLevels level)
         {
-            LoggerTmp1.Log($"{DateTime.Now:s} {level}: {message}{(ex == null ? "" : Environment.NewLine + ex)}");
+            FileLogger.Log($"{DateTime.Now:s} {level}: {message}{(ex == null ? "" : Environment.NewLine + ex)}");
         }
     }
 }

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace ValtaLor.T4RDock.Services
 {
-    public static class LoggerTmp1
+    public static class FileLogger
     {
         private static string filePath = InputOutputUtils.GetTemporaryPath() + "DockLog.xml";
 
