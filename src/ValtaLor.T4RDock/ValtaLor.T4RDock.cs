@@ -44,7 +44,7 @@ namespace ValtaLor.T4RDock
                 _installedAppsRepo = new InstalledAppRepository(eventAggregator);
                 var dockLoadingSettingsRepo = DockLoadingSettings.ConstructRepository();
                 MainWindow mainView = new MainWindow(new MainViewModel(eventAggregator, dockLoadingSettingsRepo, revitEventsController, RecentlyUsedAppsOrderProvider.ConstructRepository(), _installedAppsRepo, NewsFeedIdProvider.ConstructRepository()), eventAggregator);
-                application.RegisterDockablePane(Commands.cDockVisibilityToggle.DockDockablePaneId, MuiHelper.TranslateText("labelTOOLS4BIMDock", "TOOLS 4 BIM Dock"), mainView as IDockablePaneProvider);
+                application.RegisterDockablePane(Commands.cDockVisibilityToggle.DockDockablePaneId, MuiHelper.TranslateText("labelTOOLS4BIMDock", "TOOLS 4 BIM Dock"), mainView);
 
 
                 application.CreateRibbonTab(MuiHelper.TranslateText("ribbonTabTools4Bim", "TOOLS 4 BIM"));
@@ -52,14 +52,14 @@ namespace ValtaLor.T4RDock
                 string path = Assembly.GetExecutingAssembly().Location;
 
 
-                PushButtonData peregrinebutton_data = new PushButtonData(typeof(Commands.cDockVisibilityToggle).FullName, MuiHelper.TranslateText("buttonHideDock", "Hide Dock"), path, typeof(Commands.cDockVisibilityToggle).FullName)
+                PushButtonData dockToggleButtonData = new PushButtonData(typeof(Commands.cDockVisibilityToggle).FullName, MuiHelper.TranslateText("buttonHideDock", "Hide Dock"), path, typeof(Commands.cDockVisibilityToggle).FullName)
                 {
                     Image = ImageUtils.BitmapToImageSource(ImageResources.not_show__16x16_),
                     LargeImage = ImageUtils.BitmapToImageSource(ImageResources.not_show__32x32_)
 
                 };
 
-                PushButton peregrinebutton = panel.AddItem(peregrinebutton_data) as PushButton;
+                PushButton dockToggleButton = panel.AddItem(dockToggleButtonData) as PushButton;
 
                 PushButtonData aboutpub = new PushButtonData(typeof(Commands.cAbout).FullName, MuiHelper.TranslateText("buttonAbout", "About"), path, typeof(Commands.cAbout).FullName)
                 {
@@ -68,7 +68,7 @@ namespace ValtaLor.T4RDock
                 };
                 panel.AddItem(aboutpub);
 
-                Commands.cDockVisibilityToggle.DockToggleButton = new DockablePaneToggleButton(Commands.cDockVisibilityToggle.DockDockablePaneId, peregrinebutton, ImageResources.not_show__32x32_, MuiHelper.TranslateText("buttonHideDock", "Hide Dock"), ImageResources.show__32x32_, MuiHelper.TranslateText("buttonShowDock", "Show Dock"), ToggleStatus.Open);
+                Commands.cDockVisibilityToggle.DockToggleButton = new DockablePaneToggleButton(Commands.cDockVisibilityToggle.DockDockablePaneId, dockToggleButton, ImageResources.not_show__32x32_, MuiHelper.TranslateText("buttonHideDock", "Hide Dock"), ImageResources.show__32x32_, MuiHelper.TranslateText("buttonShowDock", "Show Dock"), ToggleStatus.Open);
                 Commands.cDockVisibilityToggle.DockToggleButton.RegisterEvents(application);
 
                 TryToCallOnStartupForLoadedApps(application, _installedAppsRepo);
@@ -186,8 +186,6 @@ namespace ValtaLor.T4RDock.Commands
         // Methods
         public Autodesk.Revit.UI.Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Autodesk.Revit.UI.Result res = Result.Succeeded;
-
             try
             {
                 DockToggleButton.Toggle();
@@ -198,7 +196,7 @@ namespace ValtaLor.T4RDock.Commands
 
             }
 
-            return res;
+            return Result.Succeeded;
         }
 
         // Static Fields

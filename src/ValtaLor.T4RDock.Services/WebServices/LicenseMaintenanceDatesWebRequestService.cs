@@ -36,7 +36,7 @@ namespace ValtaLor.T4RDock.Services.WebServices
                     }
                 });
 
-                if (connectionTest.Wait(TimeSpan.FromMilliseconds((double)3000)) == true)
+                if (connectionTest.Wait(TimeSpan.FromMilliseconds(3000)) == true)
                 {
                     HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(addresRequest);
                     wr.AutomaticDecompression = DecompressionMethods.GZip;
