@@ -45,8 +45,9 @@ namespace ValtaLor.T4RDock.Services
                         return null;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    LoggerInternal.WriteLine("The menu of " + app + " could not be created", ex);
                     return null;
                 }
 

@@ -213,6 +213,8 @@ namespace ValtaLor.T4RDock.Services
                     {
                         string txtAppId = File.ReadAllText(Path.Combine(Path.GetDirectoryName(fullPathToMainDll), "AppId.txt"));
                         txtAppId = txtAppId.Replace(Environment.NewLine, "");
+                        txtAppId = txtAppId.Replace("//PS_RL", "");
+                        txtAppId = txtAppId.Replace("//ps_rl", "");
 
                         Component currentComponent = package.Components.GetComponent(txtAppId);
                         if (currentComponent != null)

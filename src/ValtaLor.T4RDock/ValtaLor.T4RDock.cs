@@ -11,6 +11,7 @@ using ValtaLor.T4RDock.Data.DataProviders;
 using ValtaLor.T4RDock.Data.Repositories;
 using ValtaLor.T4RDock.Models;
 using ValtaLor.T4RDock.Mui;
+using ValtaLor.T4RDock.Services.Logger;
 using ValtaLor.T4RDock.Style;
 using ValtaLor.T4RDock.Themes;
 using ValtaLor.T4RDock.UI;
@@ -74,8 +75,10 @@ namespace ValtaLor.T4RDock
                 TryToCallOnStartupForLoadedApps(application, _installedAppsRepo);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LoggerInternal.WriteLine("The dock could not start", ex);
+                return Result.Failed;
             }
             return Result.Succeeded;
         }
@@ -191,9 +194,10 @@ namespace ValtaLor.T4RDock.Commands
                 DockToggleButton.Toggle();
                 DockToggleButton.ToggleDockVisibility();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                message = ex.Message;
+                return Result.Failed;
             }
 
             return Result.Succeeded;

@@ -109,7 +109,7 @@ namespace WebStore
         private object Support(string body)
         {
             var fields = body.Split('&').Select(f => f.Split(new[] { '=' }, 2)).Where(f => f.Length == 2)
-                .ToDictionary(f => f[0].Trim(), f => Uri.UnescapeDataString(f[1].Trim()));
+                .ToDictionary(f => f[0], f => Uri.UnescapeDataString(f[1]));
             var missing = new[] { "Email", "Message" }.FirstOrDefault(f => !fields.ContainsKey(f) || fields[f].Length == 0);
             if (missing != null)
                 return new { success = 0, error = missing + " is missing." };

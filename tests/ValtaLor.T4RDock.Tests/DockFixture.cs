@@ -43,6 +43,8 @@ namespace ValtaLor.T4RDock.Tests
             BuildMsi("SampleApp-2.0.0.msi", "2.0.0", 2, addin: true, dtx: true);
             BuildMsi("NoAddin.msi", "1.0.0", 1, addin: false, dtx: true);
             BuildMsi("NoDtx.msi", "1.0.0", 1, addin: true, dtx: false);
+            BuildMsi("BadAddin.msi", "2.0.0", 2, addin: true, dtx: true, assembly: false);
+            BuildMsi("NoCabinet.msi", "2.0.0", 2, addin: true, dtx: true, embedCab: false);
             StartStore();
         }
 
@@ -113,7 +115,7 @@ namespace ValtaLor.T4RDock.Tests
             Assert.True(SpinWait.SpinUntil(() => !main.IsDownloading, TimeSpan.FromMinutes(1)));
         }
 
-        private void BuildMsi(string fileName, string version, int minor, bool addin, bool dtx)
+        private void BuildMsi(string fileName, string version, int minor, bool addin, bool dtx, bool assembly = true, bool embedCab = true)
         {
             var folder = Path.Combine(StoreFolder, "build", Path.GetFileNameWithoutExtension(fileName));
             Directory.CreateDirectory(folder);
@@ -122,7 +124,7 @@ namespace ValtaLor.T4RDock.Tests
             var files = new List<string> { "SampleApp.dll", "AppId.txt" };
             if (addin)
             {
-                File.WriteAllText(Path.Combine(folder, "SampleApp.addin"), "<RevitAddIns><AddIn Type=\"Application\"><Assembly>SampleApp\\SampleApp.dll</Assembly><FullClassName>SampleApp.SampleApplication</FullClassName></AddIn></RevitAddIns>");
+                File.WriteAllText(Path.Combine(folder, "SampleApp.addin"), "<RevitAddIns><AddIn Type=\"Application\">" + (assembly ? "<Assembly>SampleApp\\SampleApp.dll</Assembly>" : "") + "<FullClassName>SampleApp.SampleApplication</FullClassName></AddIn></RevitAddIns>");
                 files.Add("SampleApp.addin");
             }
             if (dtx)
@@ -137,7 +139,7 @@ namespace ValtaLor.T4RDock.Tests
             }
             var wxs = "<Wix xmlns=\"http://schemas.microsoft.com/wix/2006/wi\">" +
                       $"<Product Id=\"*\" Name=\"Sample\" Language=\"1033\" Version=\"{version}\" Manufacturer=\"Northwind Software\" UpgradeCode=\"{Guid.NewGuid()}\">" +
-                      "<Package Compressed=\"yes\" /><Media Id=\"1\" Cabinet=\"app.cab\" EmbedCab=\"yes\" />" +
+                      $"<Package Compressed=\"yes\" /><Media Id=\"1\" Cabinet=\"app.cab\" EmbedCab=\"{(embedCab ? "yes" : "no")}\" />" +
                       "<Directory Id=\"TARGETDIR\" Name=\"SourceDir\"><Directory Id=\"ProgramFilesFolder\"><Directory Id=\"INSTALLDIR\" Name=\"SampleApp\">" +
                       "<Component Id=\"Main\" Guid=\"*\">" + string.Concat(files.Select((f, i) => $"<File Id=\"f{i}\" Source=\"{f}\" />")) + "</Component>" +
                       "</Directory></Directory></Directory><Feature Id=\"Complete\" Level=\"1\"><ComponentRef Id=\"Main\" /></Feature></Product></Wix>";

@@ -7,6 +7,7 @@ using Prism.Events;
 using ValtaLor.T4RDock.Data.Repositories;
 using ValtaLor.T4RDock.Events;
 using ValtaLor.T4RDock.Models;
+using ValtaLor.T4RDock.Services;
 using ValtaLor.T4RDock.Services.Installation;
 using ValtaLor.T4RDock.UI.ViewModels;
 using Xunit;
@@ -17,7 +18,7 @@ namespace ValtaLor.T4RDock.Tests
     public class InstallTests
     {
         private readonly DockFixture _fixture;
-        private readonly EventAggregator _events = new EventAggregator();
+        private EventAggregator _events = new EventAggregator();
         private readonly List<string> _errors = new List<string>();
         private readonly MainViewModel _main;
 
@@ -30,10 +31,15 @@ namespace ValtaLor.T4RDock.Tests
 
         private static string AppFolder => Path.Combine(DockFixture.AppsFolder, "2020", "Smart Browser");
 
-        [Fact]
-        public void InstallingTheFreeProductExtractsReadsAndRegistersItsApp()
+        [Theory]
+        [InlineData("SampleApp-1.0.0.msi")]
+        [InlineData("SampleApp%2D1.0.0.msi")]
+        public void InstallingTheFreeProductExtractsReadsAndRegistersItsApp(string installer)
         {
-            var detail = DockFixture.Install(_events, _main, "Smart Browser Freelance");
+            _fixture.SetCatalogue(s => s.Replace("SampleApp-1.0.0.msi", installer));
+            _events = new EventAggregator();
+            var main = DockFixture.CreateDock(_events, new UIControlledApplication(new UIApplication()), _errors);
+            var detail = DockFixture.Install(_events, main, "Smart Browser Freelance");
 
             Assert.Empty(_errors);
             Assert.True(File.Exists(Path.Combine(AppFolder, "1.0.0", "Program Files", "SampleApp", "SampleApp.dll")));
@@ -43,7 +49,10 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Equal("SampleApp.dll", installed.AssemblyName);
             Assert.Equal("SampleApp.SampleMenu", installed.ClassName);
             Assert.True(detail.IsProductInstalled);
-            Assert.Equal("Smart Browser Freelance", _main.DownloadingProductName);
+            Assert.Equal("Smart Browser Freelance", main.DownloadingProductName);
+
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(installed.AssemblyLocation), "AppId.txt"), "SAMPLE//PS_RL");
+            Assert.Equal(new[] { "SAMPLE", "Sample Tools", "Sample Tools" }, new ReadAppFromDtx(_events).ReadAppsMenuSettings(installed.AssemblyLocation));
         }
 
         [Fact]
@@ -77,6 +86,23 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Empty(((UpdatesViewModel)main.CurrentViewModel).ProductsToUpdate);
         }
 
+        [Theory]
+        [InlineData("BadAddin.msi", "Unexpected error occurred")]
+        [InlineData("NoCabinet.msi", "Extracting the installers failed")]
+        public void AFailedUpdateSaysWhy(string installer, string error)
+        {
+            DockFixture.Install(_events, _main, "Smart Browser Freelance");
+            _fixture.SetCatalogue(s => s.Replace("20.1.0.0", "20.2.0.0").Replace("SampleApp-1.0.0.msi", installer));
+            var events = new EventAggregator();
+            var main = DockFixture.CreateDock(events, new UIControlledApplication(new UIApplication()), _errors);
+            events.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs { ViewModelType = typeof(UpdatesViewModel) });
+
+            ((UpdatesViewModel)main.CurrentViewModel).UpdateCommand.Execute(null);
+            DockFixture.WaitWhileDownloading(main);
+
+            Assert.Contains(_errors, e => e.Contains(error));
+        }
+
         [Fact]
         public void UninstallingRemovesTheFilesFoldersAndRegistryKey()
         {
@@ -89,10 +115,23 @@ namespace ValtaLor.T4RDock.Tests
             Assert.False(((ProductDetailViewModel)_main.CurrentViewModel).IsProductInstalled);
         }
 
+        [Fact]
+        public void AStoreThatCannotBeReadAfterAnUninstallSaysSo()
+        {
+            var detail = DockFixture.Install(_events, _main, "Smart Browser Freelance");
+            _fixture.StopStore();
+
+            detail.UninstallProductCommand.Execute(null);
+
+            Assert.NotEmpty(_errors);
+            Assert.Empty(_main.Products);
+        }
+
         [Theory]
         [InlineData("Missing Installer", "Could not complete download.")]
         [InlineData("No Addin", "addin file was not found")]
         [InlineData("No Dtx", "Data file")]
+        [InlineData("Bad Addin", "Unexpected error occurred")]
         public void AFailedInstallSaysWhy(string product, string error)
         {
             DockFixture.Install(_events, _main, product);

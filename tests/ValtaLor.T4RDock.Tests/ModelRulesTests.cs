@@ -44,6 +44,9 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Equal(new[] { "a1-guid", "a2-guid", "free-guid", "a3-guid" }, _suite.GetSingleApps().Select(a => a.Guid));
             Assert.Equal(new[] { "Suite" }, Catalogue.GetProductGroupsByProduct(_second).Select(p => p.Name));
             Assert.Empty(Catalogue.GetProductGroupsByProduct(_other));
+
+            _suite.Products.Insert(0, new ProductModel { Features = null });
+            Assert.Equal(new[] { "Suite" }, Catalogue.GetProductGroupsByAppModel(_second.Features[0]).Select(p => p.Name));
         }
 
         [Fact]

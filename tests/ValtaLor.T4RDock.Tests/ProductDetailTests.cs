@@ -42,7 +42,7 @@ namespace ValtaLor.T4RDock.Tests
         public void TheDockNavigatesBetweenItsViews()
         {
             var apps = (AppsViewModel)_main.CurrentViewModel;
-            Assert.Equal(new[] { "Smart Browser Freelance", "Sample Pro", "No Addin", "No Dtx", "Missing Installer", "Sample Suite" }, apps.Products.Select(p => p.Name));
+            Assert.Equal(new[] { "Smart Browser Freelance", "Sample Pro", "No Addin", "No Dtx", "Missing Installer", "Bad Addin", "Sample Suite" }, apps.Products.Select(p => p.Name));
 
             apps.OpenProductCommand.Execute(apps.Products[1]);
             var detail = (ProductDetailViewModel)_main.CurrentViewModel;
@@ -134,6 +134,7 @@ namespace ValtaLor.T4RDock.Tests
             help.SendCommand.Execute(null);
             Assert.Equal("Thank you, user@example.com. Your message about Sample Pro was received.", help.ResponseMessage);
             Assert.Equal("The command does not start.", _fixture.Store.SupportRequests.Single()["Message"]);
+            Assert.Equal("Northwind Software", _fixture.Store.SupportRequests.Single()["Vendor"]);
         }
 
         [Fact]

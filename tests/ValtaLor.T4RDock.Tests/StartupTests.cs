@@ -42,5 +42,15 @@ namespace ValtaLor.T4RDock.Tests
             Assert.True(DockStartupSettings.ConstructRepository().Load().ShowDockOnStartup);
             Assert.False(DockLoadingSettings.ConstructRepository().Load().DockOpenFirstTime);
         }
+
+        [Fact]
+        public void HideShowDockFailsWhenTheDockDidNotStart()
+        {
+            cDockVisibilityToggle.DockToggleButton = null;
+            var message = "";
+
+            Assert.Equal(Result.Failed, new cDockVisibilityToggle().Execute(null, ref message, null));
+            Assert.NotEmpty(message);
+        }
     }
 }

@@ -207,7 +207,7 @@ namespace ValtaLor.T4RDock.Models.ExtensionMethods
                     // GROUP
                     return products.ToList().FindAll(x =>
                         x.Type == ProductType.ProductGroup &&
-                        x.Products != null && x.Products.Any(p => p.Features.Any(f => f.Guid.ToLower() == app.Guid.ToLower())));
+                        x.Products != null && x.Products.Any(p => p.Features != null && p.Features.Any(f => f.Guid.ToLower() == app.Guid.ToLower())));
                 }
             }
             catch { }

@@ -240,7 +240,7 @@ namespace ValtaLor.T4RDock.Services.Installation
                         LoggerInternal.WriteLine($"Download app - {app} failure", ex);
                     }
 
-                    var filename = Path.GetFileName(urlPath);
+                    var filename = Path.GetFileName(new Uri(urlPath).LocalPath);
                     var fullPathToInstaller = Path.Combine(tempFolder, filename);
 
                     if (InputOutputUtils.FileExists(fullPathToInstaller))
@@ -387,7 +387,7 @@ namespace ValtaLor.T4RDock.Services.Installation
                 }
 
                 //some not our app, for updating
-                var app = _appsForDownload.Find(x => x.InstallerUrl == obj.Task.AsyncState.ToString());
+                var app = _appsForDownload.Find(x => x.InstallerUrl == (obj.Task.AsyncState as Uri)?.OriginalString);
                 if (app is null)
                     return;
 

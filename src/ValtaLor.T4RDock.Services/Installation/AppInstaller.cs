@@ -145,6 +145,8 @@ namespace ValtaLor.T4RDock.Services.Installation
             catch (Exception e)
             {
                 Logger.LoggerInternal.WriteLine(string.Format("InstallMultipleProducts failure"), e, System.Diagnostics.SourceLevels.Critical);
+                _eventAggregator.GetEvent<ErrorOccuredEvent>()
+                    .Publish(new ErrorOccuredEventArgs { Message = string.Format(MuiHelper.TranslateText("messageUnexpectedError", "Unexpected error occurred:\n{0}"), e.Message) });
             }
             return null;
         }
@@ -156,7 +158,10 @@ namespace ValtaLor.T4RDock.Services.Installation
             {
                 // first take all apps that need to be freshly installed
                 extractedApps = product.GetSingleApps().Where(f => f.AppInstallStatus != AppStoreStatus.InstalledOnPcLatest).ToList();
-                ExtractApps(extractedApps);
+                if (extractedApps.Count != 0)
+                {
+                    ExtractApps(extractedApps);
+                }
             }
             catch (Exception e)
             {
@@ -207,7 +212,13 @@ namespace ValtaLor.T4RDock.Services.Installation
                                                     .Publish(new ErrorOccuredEventArgs { Message = string.Format(MuiHelper.TranslateText("messageAppDllFileNotFound", "Application's \"{0}\" install error.\nAssembly file \"{1}\" was not found."), name, file) });
                                             }
                                         }
-                                        catch (Exception) { continue; }
+                                        catch (Exception e)
+                                        {
+                                            Logger.LoggerInternal.WriteLine(string.Format("InstallProductUpdate failure"), e, System.Diagnostics.SourceLevels.Critical);
+                                            _eventAggregator.GetEvent<ErrorOccuredEvent>()
+                                                .Publish(new ErrorOccuredEventArgs { Message = string.Format(MuiHelper.TranslateText("messageUnexpectedError", "Unexpected error occurred:\n{0}"), e.Message) });
+                                            continue;
+                                        }
                                     }
                                 }
                                 catch (Exception e)
@@ -228,7 +239,12 @@ namespace ValtaLor.T4RDock.Services.Installation
                 }
                 return installedApps;
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                Logger.LoggerInternal.WriteLine(string.Format("InstallProductUpdate failure"), e, System.Diagnostics.SourceLevels.Critical);
+                _eventAggregator.GetEvent<ErrorOccuredEvent>()
+                    .Publish(new ErrorOccuredEventArgs { Message = string.Format(MuiHelper.TranslateText("messageUnexpectedError", "Unexpected error occurred:\n{0}"), e.Message) });
+            }
             return null;
         }
 
@@ -275,7 +291,12 @@ namespace ValtaLor.T4RDock.Services.Installation
                 }
                 return installedApps;
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                Logger.LoggerInternal.WriteLine(string.Format("InstallMultipleProductUpdates failure"), e, System.Diagnostics.SourceLevels.Critical);
+                _eventAggregator.GetEvent<ErrorOccuredEvent>()
+                    .Publish(new ErrorOccuredEventArgs { Message = string.Format(MuiHelper.TranslateText("messageUnexpectedError", "Unexpected error occurred:\n{0}"), e.Message) });
+            }
             return null;
         }
 
@@ -318,6 +339,8 @@ namespace ValtaLor.T4RDock.Services.Installation
                         catch (Exception e)
                         {
                             Logger.LoggerInternal.WriteLine(string.Format("InstallFeature failure"), e, System.Diagnostics.SourceLevels.Critical);
+                            _eventAggregator.GetEvent<ErrorOccuredEvent>()
+                                .Publish(new ErrorOccuredEventArgs { Message = string.Format(MuiHelper.TranslateText("messageUnexpectedError", "Unexpected error occurred:\n{0}"), e.Message) });
                         }
                     }
                 }
@@ -393,6 +416,8 @@ namespace ValtaLor.T4RDock.Services.Installation
             pro.StartInfo.Verb = "runas";
             pro.Start();
             pro.WaitForExit();
+            if (pro.ExitCode != 0)
+                throw new InvalidOperationException(string.Format(MuiHelper.TranslateText("messageExtractionFailed", "Extracting the installers failed with exit code {0}."), pro.ExitCode));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ValtaLor.T4RDock.Services.Installation
     public class UninstallService
     {
         public InstallInfo Info;
-        private string ErrorMessage;
+        public string ErrorMessage;
 
         /// <summary>
         /// Constructor without parameters - Info stays unset
@@ -45,8 +45,9 @@ namespace ValtaLor.T4RDock.Services.Installation
             this.Info = installInfo;
         }
 
-        public void UninstallApp(List<string> foldersToDelete, bool localMachineMode)
+        public InstallResult UninstallApp(List<string> foldersToDelete, bool localMachineMode)
         {
+            InstallResult result = InstallResult.Completed;
             if (this.Info != null)
             {
                 bool ignoreErrors = false;
@@ -55,12 +56,15 @@ namespace ValtaLor.T4RDock.Services.Installation
                 this.DeleteCopiedFiles();
 
                 // remove the empty folders under the used root folders
-                this.DeleteUsedRootFolders(ignoreErrors);
+                result = this.DeleteUsedRootFolders(ignoreErrors);
 
                 // remove all installation registry keys
-                this.DeleteRegistryInformation(ignoreErrors, localMachineMode, this.Info.AddedRegistryKeys, this.Info.UsedRootRegistryKeys);
+                InstallResult registryResult = this.DeleteRegistryInformation(ignoreErrors, localMachineMode, this.Info.AddedRegistryKeys, this.Info.UsedRootRegistryKeys);
+                if (result == InstallResult.Completed)
+                    result = registryResult;
                 CommonMemLog.WriteLine(".UnInstall() completing.");
             }
+            return result;
         }
 
         private void DeleteCopiedFiles()
@@ -164,7 +168,8 @@ namespace ValtaLor.T4RDock.Services.Installation
                     string subKey = RegistyConstants.PathToKeys + "\\" + key;
                     try
                     {
-                        if (BaseRootKey.OpenSubKey(subKey) != null)
+                        using RegistryKey existingKey = BaseRootKey.OpenSubKey(subKey);
+                        if (existingKey != null)
                         {
                             BaseRootKey.DeleteSubKeyTree(subKey);
                             CommonMemLog.WriteLine(".DeleteRegistryInformation() deleted key '" + subKey + "'.");
@@ -193,7 +198,7 @@ namespace ValtaLor.T4RDock.Services.Installation
                     foreach (string key in usedRootRegistryKeys)
                     {
                         path = Path.Combine(path, key);
-                        RegistryKey registeryPathKey = BaseRootKey.OpenSubKey(path, RegistryKeyPermissionCheck.ReadSubTree);
+                        using RegistryKey registeryPathKey = BaseRootKey.OpenSubKey(path, RegistryKeyPermissionCheck.ReadSubTree);
                         if (registeryPathKey != null && registeryPathKey.SubKeyCount == 0)
                         {
                             // if the last root is empty remove IT from the used folders

@@ -15,7 +15,7 @@ namespace ValtaLor.T4RDock.Services.WebServices
             request.ContentType = "application/x-www-form-urlencoded";
             request.Method = "POST";
 
-            string body = "Vendor=" + ThemeManager.GetVendorValue() + " & " + data.ToString();
+            string body = "Vendor=" + ThemeManager.GetVendorValue() + "&" + data.ToString();
             byte[] bytes = Encoding.UTF8.GetBytes(body);
             request.ContentLength = bytes.Length;
             Stream outputStream = request.GetRequestStream();

@@ -23,7 +23,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
         public HelpAndSupportViewModel(ProductModel product, List<string> productNameList, IEventAggregator eventAggregator, List<LicenseItemModel> activeLicenses, IEmailService emailService, ProductModel parentProduct)
             : this(eventAggregator, productNameList, activeLicenses, emailService)
         {
-            SelectedProduct = parentProduct?.Name ?? product?.Name;
+            SelectedProduct = parentProduct?.Name ?? product?.Name ?? SelectedProduct;
         }
 
         public HelpAndSupportViewModel(IEventAggregator eventAggregator, List<string> productNameList, List<LicenseItemModel> activeLicenses, IEmailService emailService)

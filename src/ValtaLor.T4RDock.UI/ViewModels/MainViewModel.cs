@@ -221,6 +221,7 @@ namespace ValtaLor.T4RDock.UI.ViewModels
             catch (Exception ex)
             {
                 LoggerInternal.WriteLine("The store's catalogue could not be read", ex);
+                _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs { Message = ex.Message });
             }
             Products = products;
             ActivationViewModel.Products = products;
@@ -318,7 +319,8 @@ namespace ValtaLor.T4RDock.UI.ViewModels
                 var uninstallService = new UninstallService(Path.Combine(installed.InstallPathFinal, "InstallInfo.xml"), installed.InstallPathFinal);
                 uninstallService.Info = uninstallService.Info ?? new InstallInfo();
                 uninstallService.Info.AddedRegistryKeys.Add(installed.Guid);
-                uninstallService.UninstallApp(uninstallService.Info.UsedRootFolders, false);
+                if (uninstallService.UninstallApp(uninstallService.Info.UsedRootFolders, false) != InstallResult.Completed)
+                    _eventAggregator.GetEvent<ErrorOccuredEvent>().Publish(new ErrorOccuredEventArgs { Message = uninstallService.ErrorMessage });
             }
             Refresh();
         }

@@ -529,7 +529,10 @@ namespace ValtaLor.T4RDock.UI.ViewModels
         private void DisplayExpandedProductInfo(ProductModel productToDisplay)
         {
             ParentProduct = CurrentProduct;
+            CurrentProduct.PropertyChanged -= SetBorrowedStatus;
             CurrentProduct = productToDisplay;
+            CurrentProduct.PropertyChanged += SetBorrowedStatus;
+            SetBorrowedStatus(this, null);
             ProductInfoVisible = true;
             this.ProductDisplayName = ParentProduct.Name + " - " + CurrentProduct.Name;
         }
@@ -599,7 +602,10 @@ namespace ValtaLor.T4RDock.UI.ViewModels
             // In case when expanded product was chosen
             if (ParentProduct != null)
             {
+                CurrentProduct.PropertyChanged -= SetBorrowedStatus;
                 CurrentProduct = ParentProduct;
+                CurrentProduct.PropertyChanged += SetBorrowedStatus;
+                SetBorrowedStatus(this, null);
                 ProductInfoVisible = true;
                 ParentProduct = null;
                 this.ProductDisplayName = CurrentProduct.Name;
