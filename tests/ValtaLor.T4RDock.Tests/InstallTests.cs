@@ -18,7 +18,7 @@ namespace ValtaLor.T4RDock.Tests
     public class InstallTests
     {
         private readonly DockFixture _fixture;
-        private EventAggregator _events = new EventAggregator();
+        private readonly EventAggregator _events = new EventAggregator();
         private readonly List<string> _errors = new List<string>();
         private readonly MainViewModel _main;
 
@@ -37,14 +37,14 @@ namespace ValtaLor.T4RDock.Tests
         public void InstallingTheFreeProductExtractsReadsAndRegistersItsApp(string installer)
         {
             _fixture.SetCatalogue(s => s.Replace("SampleApp-1.0.0.msi", installer));
-            _events = new EventAggregator();
-            var main = DockFixture.CreateDock(_events, new UIControlledApplication(new UIApplication()), _errors);
-            var detail = DockFixture.Install(_events, main, "Smart Browser Freelance");
+            var events = new EventAggregator();
+            var main = DockFixture.CreateDock(events, new UIControlledApplication(new UIApplication()), _errors);
+            var detail = DockFixture.Install(events, main, "Smart Browser Freelance");
 
             Assert.Empty(_errors);
             Assert.True(File.Exists(Path.Combine(AppFolder, "1.0.0", "Program Files", "SampleApp", "SampleApp.dll")));
             Assert.NotNull(Registry.CurrentUser.OpenSubKey(RegistryController.GetAppKeyPath(DockFixture.SampleGuid)));
-            var installed = new InstalledAppRepository(_events).GetInstalledApps().Single();
+            var installed = new InstalledAppRepository(events).GetInstalledApps().Single();
             Assert.Equal("20.1.0.0", installed.Version);
             Assert.Equal("SampleApp.dll", installed.AssemblyName);
             Assert.Equal("SampleApp.SampleMenu", installed.ClassName);
@@ -52,7 +52,7 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Equal("Smart Browser Freelance", main.DownloadingProductName);
 
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(installed.AssemblyLocation), "AppId.txt"), "SAMPLE//PS_RL");
-            Assert.Equal(new[] { "SAMPLE", "Sample Tools", "Sample Tools" }, new ReadAppFromDtx(_events).ReadAppsMenuSettings(installed.AssemblyLocation));
+            Assert.Equal(new[] { "SAMPLE", "Sample Tools", "Sample Tools" }, new ReadAppFromDtx(events).ReadAppsMenuSettings(installed.AssemblyLocation));
         }
 
         [Fact]
@@ -66,11 +66,13 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Empty(new InstalledAppRepository(_events).GetInstalledApps());
         }
 
-        [Fact]
-        public void ANewerVersionInTheStoreShowsAsUpdateAndUpdatingInstallsIt()
+        /// <summary>
+        /// Installs Smart Browser Freelance, offers version 20.2.0.0 of its app from the installer, and updates it from the updates view
+        /// </summary>
+        private MainViewModel UpdateSmartBrowser(string installer)
         {
             DockFixture.Install(_events, _main, "Smart Browser Freelance");
-            _fixture.SetCatalogue(s => s.Replace("20.1.0.0", "20.2.0.0").Replace("SampleApp-1.0.0.msi", "SampleApp-2.0.0.msi"));
+            _fixture.SetCatalogue(s => s.Replace("20.1.0.0", "20.2.0.0").Replace("SampleApp-1.0.0.msi", installer));
             var events = new EventAggregator();
             var main = DockFixture.CreateDock(events, new UIControlledApplication(new UIApplication()), _errors);
             events.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs { ViewModelType = typeof(UpdatesViewModel) });
@@ -79,9 +81,16 @@ namespace ValtaLor.T4RDock.Tests
             Assert.Equal("Smart Browser Freelance", updates.ProductsToUpdate.Single().Name);
             updates.UpdateCommand.Execute(null);
             DockFixture.WaitWhileDownloading(main);
+            return main;
+        }
+
+        [Fact]
+        public void ANewerVersionInTheStoreShowsAsUpdateAndUpdatingInstallsIt()
+        {
+            var main = UpdateSmartBrowser("SampleApp-2.0.0.msi");
 
             Assert.Empty(_errors);
-            Assert.Equal("20.2.0.0", new InstalledAppRepository(events).GetInstalledApps().Single().Version);
+            Assert.Equal("20.2.0.0", new InstalledAppRepository(_events).GetInstalledApps().Single().Version);
             Assert.Equal(new[] { "2.0.0" }, Directory.GetDirectories(AppFolder).Select(Path.GetFileName));
             Assert.Empty(((UpdatesViewModel)main.CurrentViewModel).ProductsToUpdate);
         }
@@ -91,14 +100,7 @@ namespace ValtaLor.T4RDock.Tests
         [InlineData("NoCabinet.msi", "Extracting the installers failed")]
         public void AFailedUpdateSaysWhy(string installer, string error)
         {
-            DockFixture.Install(_events, _main, "Smart Browser Freelance");
-            _fixture.SetCatalogue(s => s.Replace("20.1.0.0", "20.2.0.0").Replace("SampleApp-1.0.0.msi", installer));
-            var events = new EventAggregator();
-            var main = DockFixture.CreateDock(events, new UIControlledApplication(new UIApplication()), _errors);
-            events.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs { ViewModelType = typeof(UpdatesViewModel) });
-
-            ((UpdatesViewModel)main.CurrentViewModel).UpdateCommand.Execute(null);
-            DockFixture.WaitWhileDownloading(main);
+            UpdateSmartBrowser(installer);
 
             Assert.Contains(_errors, e => e.Contains(error));
         }
